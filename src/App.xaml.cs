@@ -1,5 +1,4 @@
 using RenraFen.Common;
-using RenraFen.Favorites;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -30,7 +30,7 @@ namespace RenraFen
         
         private global::RenraFen.Common.ObservableDictionary defaultViewModel;
         
-        private global::HistoryList.HistoryItem item;
+        private global::RenraFen.HistoryList.HistoryItem item;
         
         private string url_;
         
@@ -484,11 +484,11 @@ namespace RenraFen
             {
                 DictionaryManager.Dictionary t = DictionaryManager.Dictionary.currentDictionary();
                     
-                item = new global::HistoryList.HistoryItem(title, t.id(), url_);
+                item = new global::RenraFen.HistoryList.HistoryItem(title, t.id(), url_);
                 
                 if (title != "")
                 {
-                    global::HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
+                    global::RenraFen.HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
                 }
             }
         }
@@ -534,11 +534,11 @@ namespace RenraFen
         {
             DictionaryManager.Dictionary t = DictionaryManager.Dictionary.currentDictionary();
                     
-            item = new global::HistoryList.HistoryItem(t.phrase(pos),
+            item = new global::RenraFen.HistoryList.HistoryItem(t.phrase(pos),
                 t.id(),
                 operation.url());
                 
-            global::HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
+            global::RenraFen.HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
         }
         
         /// <summary>
