@@ -322,7 +322,8 @@ namespace RenraFen
                         G = (String)casenodElement.GetAttribute("G");
                         B = (String)casenodElement.GetAttribute("B");
                         // R, G and B are two-digit hex strings, e.g. "1A" gives 26; anything that
-                        // isn't hex or is above FF throws. Alpha is never set, so it stays 0.
+                        // isn't hex or is above FF throws. Alpha is set to 255, so the colour is opaque.
+                        App.mainColor.A = 255;
                         App.mainColor.R = byte.Parse(R, System.Globalization.NumberStyles.HexNumber);
                         App.mainColor.G = byte.Parse(G, System.Globalization.NumberStyles.HexNumber);
                         App.mainColor.B = byte.Parse(B, System.Globalization.NumberStyles.HexNumber);
@@ -382,7 +383,7 @@ namespace RenraFen
             base.OnWindowCreated(args);
         }
 
-        private static Windows.UI.Color mainColor = new Windows.UI.Color();
+        public static Windows.UI.Color mainColor = new Windows.UI.Color();
 
         private string R;
         private string G;

@@ -217,6 +217,7 @@ namespace RenraFen
             else
             {
                 this_page_size = pages[0].size();
+                dictId = App.firstDict;
             }
 
             // The dictionary prefix is picked by which half of the combined index range the
