@@ -279,7 +279,7 @@ namespace RenraFen
                 }
                 for (int i = 0; i < curFav.leafs.Count; i++)
                 {
-                    if (curFav.leafs[i].Title == uri)
+                    if (curFav.leafs[i].Uri == uri)
                     {
                         return true;
                     }

@@ -518,7 +518,7 @@ namespace RenraFen
         /// A new MediaElement is created for each sound. Volume 1 is the maximum the element
         /// accepts.
         /// </summary>
-        private void PlaySoundSync(global::Windows.Storage.Streams.IRandomAccessStream ras)
+        internal static void PlaySoundSync(global::Windows.Storage.Streams.IRandomAccessStream ras)
         {
             Windows.UI.Xaml.Controls.MediaElement m = new Windows.UI.Xaml.Controls.MediaElement();
             m.Volume = 1;

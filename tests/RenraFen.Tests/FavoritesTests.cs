@@ -30,15 +30,19 @@ namespace RenraFen.Tests
         }
 
         [Fact]
-        public void RemoveFavoriteRemovesTheUriFromEveryFolder()
+        public void ContainsAndRemoveFavoriteGoByUriInEveryFolder()
         {
             favorites.items.leafs.Add(house);
             verbs.leafs.Add(new HistoryList.HistoryItem("house", "EnglishGerman.dict", "EnglishGerman.dict?idx=9"));
             verbs.leafs.Add(new HistoryList.HistoryItem("house", "EnglishGerman.dict", "EnglishGerman.dict?idx=9"));
             places.leafs.Add(new HistoryList.HistoryItem("house", "EnglishGerman.dict", "EnglishGerman.dict?idx=8"));
 
+            Assert.True(favorites.Contains("EnglishGerman.dict?idx=8"));
+            Assert.False(favorites.Contains("house"));
+
             favorites.RemoveFavorite(house);
 
+            Assert.False(favorites.Contains(house.Uri));
             Assert.Empty(favorites.items.leafs);
             Assert.Empty(verbs.leafs);
             Assert.Single(places.leafs);
