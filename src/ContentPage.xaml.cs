@@ -43,6 +43,7 @@ namespace RenraFen
         public ContentPage()
         {
             this.InitializeComponent();
+            this.ContentList.ItemsSource = list;
             this.navigationHelper = new NavigationHelper(this);
             this.navigationHelper.LoadState += navigationHelper_LoadState;
             this.navigationHelper.SaveState += navigationHelper_SaveState;

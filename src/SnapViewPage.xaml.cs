@@ -61,6 +61,14 @@ namespace RenraFen
             }
         }
         
+        public SnapViewPage()
+        {
+            this.InitializeComponent();
+            this.navigationHelper = new global::RenraFen.Common.NavigationHelper(this);
+            this.navigationHelper.LoadState += navigationHelper_LoadState;
+            this.navigationHelper.SaveState += navigationHelper_SaveState;
+        }
+        
         /// <summary>
         /// Populates the page with content passed during navigation.  Any saved state is also
         /// provided when recreating a page from a prior session.

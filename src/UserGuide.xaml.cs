@@ -57,11 +57,14 @@ namespace RenraFen
 
         /// <summary>
         /// Restoring this page from saved state navigates straight back instead of showing the
-        /// guide again.
+        /// guide again; a new arrival shows the guide.
         /// </summary>
         private void navigationHelper_LoadState(Object sender, LoadStateEventArgs e)
         {
-            Frame.GoBack();
+            if (e.PageState != null)
+            {
+                Frame.GoBack();
+            }
         }
 
         private void navigationHelper_SaveState(Object sender, SaveStateEventArgs e)
