@@ -12,7 +12,8 @@ namespace DictionaryManager
     /// <summary>
     /// Serves a WebView's ms-local-stream requests, built with BuildLocalStreamUri("MyTag", url)
     /// from a dictionary url: "id?idx=N" and "id?phrase=T" give the article page, "id?sound=NAME"
-    /// plays the sound. It answers synchronously; its events come on the caller's thread.
+    /// plays the sound. Serving an article makes its dictionary current. It answers synchronously;
+    /// its events come on the caller's thread.
     /// </summary>
     public sealed partial class StreamUriWinRTResolver : Windows.Web.IUriToStreamResolver
     {
@@ -60,6 +61,7 @@ namespace DictionaryManager
                 string page = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><script>var dict = " +
                     HttpUtility.JavaScriptStringEncode(d.id(), true) + ";</script></head><body>" +
                     d.article(index) + SCRIPT + "</body></html>";
+                d.makeCurrent();
                 documentLaodedHandler?.Invoke(d.phrase(index), d.id(), d.id() + "?idx=" + index);
                 return Answer(Encoding.UTF8.GetBytes(page));
             }

@@ -126,6 +126,7 @@ namespace RenraFen.Tests
             var resolver = new StreamUriWinRTResolver();
             var loaded = new List<string>();
             resolver.documentLaodedHandler += (title, id, url) => loaded.Add(title + " " + id + " " + url);
+            Operation.crateLoadTOC(English).post();
 
             string byIndex = Serve(resolver, "EnglishGerman.dict?idx=2");
             string byPhrase = Serve(resolver, "GermanEnglish.dict%3Fphrase=guten%20Morgen");
@@ -134,6 +135,7 @@ namespace RenraFen.Tests
             Assert.Contains("window.external.notify", byIndex);
             Assert.Contains("<a lang=\"en\">good morning</a>", byPhrase);
             Assert.Equal(new[] { "bank EnglishGerman.dict EnglishGerman.dict?idx=2", "guten Morgen GermanEnglish.dict GermanEnglish.dict?idx=8" }, loaded);
+            Assert.Equal(German, Dictionary.currentDictionary().id());
         }
 
         [Fact]
