@@ -82,6 +82,10 @@ namespace RenraFen
         /// session.  The state will be null the first time a page is visited.</param>
         private void navigationHelper_LoadState(object sender, global::RenraFen.Common.LoadStateEventArgs e)
         {
+            this.FirstDict.Text = App.firstDName;
+            
+            this.SecondDict.Text = App.secondDName;
+            
             if (App.dictCount == 1)
             {
                 this.FirstDictBorder.Visibility = global::Windows.UI.Xaml.Visibility.Collapsed;
@@ -93,6 +97,8 @@ namespace RenraFen
                 this.SuggestionsPopupBorder.Visibility = global::Windows.UI.Xaml.Visibility.Visible;
                 
                 this.SuggestionsPopupSearchBar.Text = Suggestions.searchWord;
+                
+                this.SuggestionItems.ItemsSource = WordFilters.suggestions;
             }
         }
         
