@@ -85,8 +85,10 @@ namespace RenraFen
             }
 
             // Dictionaries must be loaded before navigating, since MainPage reads the names and
-            // word lists set here.
-            await LoadDicts();
+            // word lists set here. A launch into a window that already shows a page keeps them.
+            if (rootFrame.Content == null) {
+                await LoadDicts();
+            }
 
             if (rootFrame.Content == null) {
                 // When the navigation stack isn't restored navigate to the first page,

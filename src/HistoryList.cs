@@ -66,7 +66,7 @@ namespace RenraFen
             }
             try
             {
-                var doc = XmlReader.Create(file.Path);
+                using var doc = XmlReader.Create(file.Path);
                 while (doc.Read())
                 {
                     // Only <item> elements directly under the root (depth 1) count; anything
@@ -83,7 +83,6 @@ namespace RenraFen
                     }
 
                 }
-                doc.Dispose();
             }
             catch (Exception)
             {

@@ -225,9 +225,12 @@ namespace RenraFen
             }
         }
         
-        private void DocumentFound_(string title)
+        private async void DocumentFound_(string title)
         {
-            global::RenraFen.Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
+            await this.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, delegate()
+            {
+                global::RenraFen.Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
+            });
         }
         
         /// <summary>

@@ -9,7 +9,8 @@ namespace RenraFen
 {
     /// <summary>
     /// Static search state shared by the fast, batched and standard filters; suggestions and
-    /// positions are appended together, so index k in one matches index k in the other.
+    /// positions are appended together after the Suggestions.variants entries, so positions[k]
+    /// belongs to suggestions[Suggestions.variants.Count + k].
     /// </summary>
     public class WordFilters
     {
