@@ -320,9 +320,9 @@ namespace RenraFen
                 XmlElement casenodElement = (XmlElement)nodList.Item(i);
                 switch (casenodElement.NodeName) {
                     case ("MainColor"):
-                        R = (String)casenodElement.GetAttribute("R");
-                        G = (String)casenodElement.GetAttribute("G");
-                        B = (String)casenodElement.GetAttribute("B");
+                        R = casenodElement.GetAttribute("R");
+                        G = casenodElement.GetAttribute("G");
+                        B = casenodElement.GetAttribute("B");
                         // R, G and B are two-digit hex strings, e.g. "1A" gives 26; anything that
                         // isn't hex or is above FF throws. Alpha is set to 255, so the colour is opaque.
                         App.mainColor.A = 255;

@@ -116,18 +116,18 @@ namespace RenraFen
         {
             // SelectedIndex is -1 when the selection is cleared, and there is no entry to open
             // then.
-            if (((ListView)ContentList).SelectedIndex == -1)
+            if (ContentList.SelectedIndex == -1)
             {
                 return;
             }
            
            // A non-null sub page means a deeper contents level. Otherwise the entry is opened as
            // an article through its url.
-           TOCPage nextPage = curPage.page((uint)((ListView)ContentList).SelectedIndex);
+           TOCPage nextPage = curPage.page((uint)ContentList.SelectedIndex);
             if (nextPage != null)
             {
                 curPage = nextPage;
-                this.Frame.Navigate(typeof(ContentPage), (TOCPage)curPage);
+                this.Frame.Navigate(typeof(ContentPage), curPage);
                 return;
             }
             // When nothing has chosen a dictionary yet, the first dictionary is used.
@@ -135,7 +135,7 @@ namespace RenraFen
             {
                 dictId = App.firstDict;
             }
-            string url = dictId + curPage.url((uint)((ListView)ContentList).SelectedIndex);
+            string url = dictId + curPage.url((uint)ContentList.SelectedIndex);
            
       
             Operation operation = new Operation(url);
