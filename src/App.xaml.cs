@@ -361,7 +361,7 @@ namespace RenraFen
             if (!String.IsNullOrEmpty(given_s)) {
                 var publisherIndex = given_s.IndexOf(publisher);
                 if (publisherIndex >= 0) {
-                    given_s = given_s.Remove(given_s.IndexOf(publisher), publisher.Length);
+                    given_s = given_s.Remove(publisherIndex, publisher.Length);
                 }
             }
         }

@@ -151,12 +151,6 @@ namespace RenraFen
                 string title = curPage.title(i);
                 ListItem li = new ListItem(title, start + (int)i);
                 list.Add(li);
-                string url = curPage.url(i);
-                TOCPage page = curPage.page(i);
-                if (page != null)
-                {
-                    uint pagesize = page.size();
-                }
             }
         }
 

@@ -149,8 +149,7 @@ namespace RenraFen
         private void SearchBar_GotFocus(object sender, global::Windows.UI.Xaml.RoutedEventArgs e)
         {
             string current = global::DictionaryManager.Dictionary.currentDictionary().id();
-            string dict1 = App.firstDict;
-            if (current == dict1)
+            if (current == App.firstDict)
             {
                 // curDict1 records which button is active, and the pointer exit handlers use it to
                 // restore the right colours after a hover.
