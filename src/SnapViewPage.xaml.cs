@@ -4,11 +4,14 @@ namespace RenraFen
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.InteropServices.WindowsRuntime;
+    using RenraFen.Common;
     using Windows.ApplicationModel.Store;
     using Windows.Foundation;
     using Windows.Foundation.Collections;
     using Windows.Networking.Connectivity;
     using Windows.Storage.Streams;
+    using Windows.UI;
+    using Windows.UI.Core;
     using Windows.UI.ViewManagement;
     using Windows.UI.Xaml;
     using Windows.UI.Xaml.Controls;
@@ -23,14 +26,14 @@ namespace RenraFen
     /// <summary>
     /// A basic page that provides characteristics common to most applications.
     /// </summary>
-    public sealed partial class SnapViewPage : global::Windows.UI.Xaml.Controls.Page
+    public sealed partial class SnapViewPage : Page
     {
         
-        private global::RenraFen.Common.NavigationHelper navigationHelper;
+        private NavigationHelper navigationHelper;
         
-        private global::RenraFen.Common.ObservableDictionary defaultViewModel;
+        private ObservableDictionary defaultViewModel;
         
-        private global::RenraFen.HistoryList.HistoryItem item;
+        private HistoryList.HistoryItem item;
         
         private string url_;
         
@@ -41,7 +44,7 @@ namespace RenraFen
         /// <summary>
         /// Gets the dictionary used as a trivial view model.
         /// </summary>
-        public global::RenraFen.Common.ObservableDictionary DefaultViewModel
+        public ObservableDictionary DefaultViewModel
         {
             get
             {
@@ -53,7 +56,7 @@ namespace RenraFen
         /// NavigationHelper is used on each page to aid in navigation and 
         /// process lifetime management
         /// </summary>
-        public global::RenraFen.Common.NavigationHelper NavigationHelper
+        public NavigationHelper NavigationHelper
         {
             get
             {
@@ -64,7 +67,7 @@ namespace RenraFen
         public SnapViewPage()
         {
             this.InitializeComponent();
-            this.navigationHelper = new global::RenraFen.Common.NavigationHelper(this);
+            this.navigationHelper = new NavigationHelper(this);
             this.navigationHelper.LoadState += navigationHelper_LoadState;
             this.navigationHelper.SaveState += navigationHelper_SaveState;
         }
@@ -80,7 +83,7 @@ namespace RenraFen
         /// <see cref="Frame.Navigate(Type, Object)"/> when this page was initially requested and
         /// a dictionary of state preserved by this page during an earlier
         /// session.  The state will be null the first time a page is visited.</param>
-        private void navigationHelper_LoadState(object sender, global::RenraFen.Common.LoadStateEventArgs e)
+        private void navigationHelper_LoadState(object sender, LoadStateEventArgs e)
         {
             this.FirstDict.Text = App.firstDName;
             
@@ -88,13 +91,13 @@ namespace RenraFen
             
             if (App.dictCount == 1)
             {
-                this.FirstDictBorder.Visibility = global::Windows.UI.Xaml.Visibility.Collapsed;
+                this.FirstDictBorder.Visibility = Visibility.Collapsed;
                 
-                this.SecondDictBorder.Visibility = global::Windows.UI.Xaml.Visibility.Collapsed;
+                this.SecondDictBorder.Visibility = Visibility.Collapsed;
             }
             if (Suggestions.searchWord.Length > 0)
             {
-                this.SuggestionsPopupBorder.Visibility = global::Windows.UI.Xaml.Visibility.Visible;
+                this.SuggestionsPopupBorder.Visibility = Visibility.Visible;
                 
                 this.SuggestionsPopupSearchBar.Text = Suggestions.searchWord;
                 
@@ -110,7 +113,7 @@ namespace RenraFen
         /// <param name="sender">The source of the event; typically <see cref="NavigationHelper"/></param>
         /// <param name="e">Event data that provides an empty dictionary to be populated with
         /// serializable state.</param>
-        private void navigationHelper_SaveState(object sender, global::RenraFen.Common.SaveStateEventArgs e)
+        private void navigationHelper_SaveState(object sender, SaveStateEventArgs e)
         {
         }
 
@@ -129,12 +132,12 @@ namespace RenraFen
         /// </summary>
         /// <param name="e">Provides data for navigation methods and event
         /// handlers that cannot cancel the navigation request.</param>
-        protected override void OnNavigatedTo(global::Windows.UI.Xaml.Navigation.NavigationEventArgs e)
+        protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             this.navigationHelper.OnNavigatedTo(e);
         }
         
-        protected override void OnNavigatedFrom(global::Windows.UI.Xaml.Navigation.NavigationEventArgs e)
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             this.navigationHelper.OnNavigatedFrom(e);
         }
@@ -146,44 +149,44 @@ namespace RenraFen
         /// dictionary and the popup opens. Focus then moves to the popup's own search bar, where
         /// typing is handled.
         /// </summary>
-        private void SearchBar_GotFocus(object sender, global::Windows.UI.Xaml.RoutedEventArgs e)
+        private void SearchBar_GotFocus(object sender, RoutedEventArgs e)
         {
-            string current = global::DictionaryManager.Dictionary.currentDictionary().id();
+            string current = DictionaryManager.Dictionary.currentDictionary().id();
             if (current == App.firstDict)
             {
                 // curDict1 records which button is active, and the pointer exit handlers use it to
                 // restore the right colours after a hover.
                 curDict1 = true;
                 
-                this.FirstDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Active"];
+                this.FirstDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 255, 255, 255));
+                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
                 
-                this.SecondDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Inactive"];
+                this.SecondDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
             }
             else
             {
                 curDict1 = false;
                 
-                this.FirstDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Inactive"];
+                this.FirstDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
                 
-                this.SecondDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Active"];
+                this.SecondDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 255, 255, 255));
+                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
             }
             
             this.SuggestionItems.ItemsSource = WordFilters.suggestions;
             
-            this.SuggestionsPopupBorder.Visibility = global::Windows.UI.Xaml.Visibility.Visible;
+            this.SuggestionsPopupBorder.Visibility = Visibility.Visible;
             
-            this.SuggestionsPopupSearchBar.Focus(global::Windows.UI.Xaml.FocusState.Programmatic);
+            this.SuggestionsPopupSearchBar.Focus(FocusState.Programmatic);
         }
         
-        private void SuggestionsPopup_SizeChanged(object sender, global::Windows.UI.Xaml.SizeChangedEventArgs e)
+        private void SuggestionsPopup_SizeChanged(object sender, SizeChangedEventArgs e)
         {
         }
         
@@ -192,43 +195,43 @@ namespace RenraFen
         /// background, so switching dictionaries leaves the popup open. The flag is cleared on
         /// every tap, so only the tap that follows a switch is skipped.
         /// </summary>
-        private void SuggestionsPopupBorder_Tapped(object sender, global::Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
+        private void SuggestionsPopupBorder_Tapped(object sender, TappedRoutedEventArgs e)
         {
             if (!dictChange)
             {
-                this.SuggestionsPopupBorder.Visibility = global::Windows.UI.Xaml.Visibility.Collapsed;
+                this.SuggestionsPopupBorder.Visibility = Visibility.Collapsed;
             }
             dictChange = false;
         }
         
-        private void FirstDictBorder_PointerEntered(object sender, global::Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
+        private void FirstDictBorder_PointerEntered(object sender, PointerRoutedEventArgs e)
         {
-            this.FirstDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Pointed"];
+            this.FirstDictBorder.Background = (Brush)this.Resources["Pointed"];
             
-            this.FirstDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 255, 255, 255));
+            this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
         }
         
-        private void FirstDictBorder_PointerExited(object sender, global::Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
+        private void FirstDictBorder_PointerExited(object sender, PointerRoutedEventArgs e)
         {
             if (curDict1)
             {
-                this.FirstDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Active"];
+                this.FirstDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 255, 255, 255));
+                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
             }
             else
             {
-                this.FirstDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Inactive"];
+                this.FirstDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
             }
         }
         
         private async void DocumentFound_(string title)
         {
-            await this.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, delegate()
+            await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate()
             {
-                global::RenraFen.Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
+                Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
             });
         }
         
@@ -236,18 +239,18 @@ namespace RenraFen
         /// Switches to the first dictionary. Nothing is done if that dictionary is already active,
         /// apart from setting dictChange, which keeps the popup open.
         /// </summary>
-        private void FirstDictBorder_PointerReleased(object sender, global::Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
+        private void FirstDictBorder_PointerReleased(object sender, PointerRoutedEventArgs e)
         {
             dictChange = true;
             if(!curDict1)
             {
-                this.FirstDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Active"];
+                this.FirstDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 255, 255, 255));
+                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
                 
-                this.SecondDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Inactive"];
+                this.SecondDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
                 
                 // With search text, the same phrase is looked up in the new dictionary. With no
                 // text, that dictionary's table of contents is loaded.
@@ -263,7 +266,7 @@ namespace RenraFen
                     
                     Suggestions.hasVariants = false;
                     
-                    global::DictionaryManager.Operation p = global::DictionaryManager.Operation.crateLoadPhraseDefinitionOperation(App.firstDict, SuggestionsPopupSearchBar.Text);
+                    DictionaryManager.Operation p = DictionaryManager.Operation.crateLoadPhraseDefinitionOperation(App.firstDict, SuggestionsPopupSearchBar.Text);
                     
                     p.variantsHandler += GetSuggestions;
                     
@@ -277,7 +280,7 @@ namespace RenraFen
                 }
                 else
                 {
-                    DictionaryManager.Operation p = global::DictionaryManager.Operation.crateLoadTOC(App.firstDict);
+                    DictionaryManager.Operation p = DictionaryManager.Operation.crateLoadTOC(App.firstDict);
                     p.post();
                 }
                 
@@ -287,42 +290,42 @@ namespace RenraFen
             }
         }
         
-        private void SecondDictBorder_PointerEntered(object sender, global::Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
+        private void SecondDictBorder_PointerEntered(object sender, PointerRoutedEventArgs e)
         {
-            this.SecondDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Pointed"];
+            this.SecondDictBorder.Background = (Brush)this.Resources["Pointed"];
             
-            this.SecondDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 255, 255, 255));
+            this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
         }
         
-        private void SecondDictBorder_PointerExited(object sender, global::Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
+        private void SecondDictBorder_PointerExited(object sender, PointerRoutedEventArgs e)
         {
             if (curDict1)
             {
-                this.SecondDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Inactive"];
+                this.SecondDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
             }
             else
             {
-                this.SecondDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Active"];
+                this.SecondDictBorder.Background = (Brush)this.Resources["Active"];
             }
         }
         
         /// <summary>
         /// Mirrors FirstDictBorder_PointerReleased for the second dictionary.
         /// </summary>
-        private void SecondDictBorder_PointerReleased(object sender, global::Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
+        private void SecondDictBorder_PointerReleased(object sender, PointerRoutedEventArgs e)
         {
             dictChange = true;
             if (curDict1)
             {
-                this.SecondDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Active"];
+                this.SecondDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 255, 255, 255));
+                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
                 
-                this.FirstDictBorder.Background = (global::Windows.UI.Xaml.Media.Brush)this.Resources["Inactive"];
+                this.FirstDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
                 
                 if (SuggestionsPopupSearchBar.Text.Length > 0)
                 {
@@ -330,7 +333,7 @@ namespace RenraFen
                     
                     Suggestions.hasVariants = false;
                     
-                    global::DictionaryManager.Operation p = DictionaryManager.Operation.crateLoadPhraseDefinitionOperation(App.secondDict, SuggestionsPopupSearchBar.Text);
+                    DictionaryManager.Operation p = DictionaryManager.Operation.crateLoadPhraseDefinitionOperation(App.secondDict, SuggestionsPopupSearchBar.Text);
                     
                     p.variantsHandler += GetSuggestions;
                     
@@ -356,12 +359,12 @@ namespace RenraFen
         /// On Enter, the operation is used only to build the article URL. The article itself is
         /// loaded through the stream resolver.
         /// </summary>
-        private void SuggestionsPopupSearchBar_KeyUp(object sender, global::Windows.UI.Xaml.Input.KeyRoutedEventArgs e)
+        private void SuggestionsPopupSearchBar_KeyUp(object sender, KeyRoutedEventArgs e)
         {
-            if (e.Key == global::Windows.System.VirtualKey.Enter)
+            if (e.Key == Windows.System.VirtualKey.Enter)
             {
-                string id = global::DictionaryManager.Dictionary.currentDictionary().id();
-                global::DictionaryManager.Operation p = global::DictionaryManager.Operation.crateLoadPhraseDefinitionOperation(id, SuggestionsPopupSearchBar.Text);
+                string id = DictionaryManager.Dictionary.currentDictionary().id();
+                DictionaryManager.Operation p = DictionaryManager.Operation.crateLoadPhraseDefinitionOperation(id, SuggestionsPopupSearchBar.Text);
                 
                 SuggestionsPopupBorder.Visibility = Visibility.Collapsed;
                 
@@ -373,7 +376,7 @@ namespace RenraFen
         /// An empty box clears the suggestions. Any other text stops pending filter timers, resets
         /// the variant flag, and requests a fresh phrase list from the current dictionary.
         /// </summary>
-        private void SuggestionsPopupSearchBar_TextChanged(object sender, global::Windows.UI.Xaml.Controls.TextChangedEventArgs e)
+        private void SuggestionsPopupSearchBar_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (SuggestionsPopupSearchBar.Text == "")
             {
@@ -388,7 +391,7 @@ namespace RenraFen
                 
                 string dictionaryId = d.id();
                 
-                global::DictionaryManager.Operation p = global::DictionaryManager.Operation.crateLoadPhraseListDefinitionOperation(dictionaryId, SuggestionsPopupSearchBar.Text);
+                DictionaryManager.Operation p = DictionaryManager.Operation.crateLoadPhraseListDefinitionOperation(dictionaryId, SuggestionsPopupSearchBar.Text);
                 
                 p.variantsHandler += GetSuggestions;
                 
@@ -407,11 +410,11 @@ namespace RenraFen
         /// Suggestions.variants first, followed by the entries of WordFilters.positions, so the
         /// clicked index picks from one list or the other.
         /// </summary>
-        private void SuggestionItems_ItemClick(object sender, global::Windows.UI.Xaml.Controls.ItemClickEventArgs e)
+        private void SuggestionItems_ItemClick(object sender, ItemClickEventArgs e)
         {
             int indexOriginal = this.SuggestionItems.Items.IndexOf(e.ClickedItem);
             string url;
-            this.SuggestionsPopupBorder.Visibility = global::Windows.UI.Xaml.Visibility.Collapsed;
+            this.SuggestionsPopupBorder.Visibility = Visibility.Collapsed;
             
             WordFilters.stop_timers();
             
@@ -450,9 +453,9 @@ namespace RenraFen
         {
             url_ = url_str;
             
-            global::System.Uri uri = this.ArticleHTM.BuildLocalStreamUri("MyTag", url_);
+            Uri uri = this.ArticleHTM.BuildLocalStreamUri("MyTag", url_);
 
-            DictionaryManager.StreamUriWinRTResolver r = new global::DictionaryManager.StreamUriWinRTResolver();
+            DictionaryManager.StreamUriWinRTResolver r = new DictionaryManager.StreamUriWinRTResolver();
             
             r.documentLaodedHandler += DocumentFound;
 
@@ -463,17 +466,17 @@ namespace RenraFen
 			this.ArticleHTM.NavigateToLocalStreamUri(uri, r);
         }
         
-        private void GetSuggestions(IList<global::System.String> phrases, IList<global::System.String> hrefs)
+        private void GetSuggestions(IList<String> phrases, IList<String> hrefs)
         {
-            global::RenraFen.Suggestions.GetVariants(phrases, hrefs);
+            Suggestions.GetVariants(phrases, hrefs);
         }
         
         /// <summary>
         /// Stores the list position reported by an operation, for use by Suggestions.
         /// </summary>
-        private void GetPosition(global::DictionaryManager.Operation operation, uint pos)
+        private void GetPosition(DictionaryManager.Operation operation, uint pos)
         {
-            global::RenraFen.Suggestions.position = pos;
+            Suggestions.position = pos;
         }
         
         /// <summary>
@@ -482,7 +485,7 @@ namespace RenraFen
         /// </summary>
         private async void DocumentFound(string title, string dict_id, string url)
         {
-            await this.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, delegate()
+            await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate()
             {
                 DocumentFoundSync(title, dict_id, url);
             });
@@ -494,24 +497,24 @@ namespace RenraFen
         /// </summary>
         private void DocumentFoundSync(string title, string dict_id, string url)
         {
-            global::RenraFen.Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
+            Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
             
             if (title != null)
             {
                 DictionaryManager.Dictionary t = DictionaryManager.Dictionary.currentDictionary();
                     
-                item = new global::RenraFen.HistoryList.HistoryItem(title, t.id(), url_);
+                item = new HistoryList.HistoryItem(title, t.id(), url_);
                 
                 if (title != "")
                 {
-                    global::RenraFen.HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
+                    HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
                 }
             }
         }
 
         private async void DocumentNotFound(string text)
         {
-            await this.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, delegate()
+            await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate()
             {
                 DocumentNotFoundSync(text);
             });
@@ -519,12 +522,12 @@ namespace RenraFen
 
         private void DocumentNotFoundSync(string text)
         {
-            global::RenraFen.Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
+            Suggestions.GetSuggestions(SuggestionsPopupSearchBar.Text);
         }
         
-        private async void PlaySound(global::Windows.Storage.Streams.IRandomAccessStream ras)
+        private async void PlaySound(IRandomAccessStream ras)
         {
-            await this.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, delegate()
+            await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate()
             {
                 PlaySoundSync(ras);
             });
@@ -534,7 +537,7 @@ namespace RenraFen
         /// A new MediaElement is created for each sound. Volume 1 is the maximum the element
         /// accepts.
         /// </summary>
-        internal static void PlaySoundSync(global::Windows.Storage.Streams.IRandomAccessStream ras)
+        internal static void PlaySoundSync(IRandomAccessStream ras)
         {
             Windows.UI.Xaml.Controls.MediaElement m = new Windows.UI.Xaml.Controls.MediaElement();
             m.Volume = 1;
@@ -550,11 +553,11 @@ namespace RenraFen
         {
             DictionaryManager.Dictionary t = DictionaryManager.Dictionary.currentDictionary();
                     
-            item = new global::RenraFen.HistoryList.HistoryItem(t.phrase(pos),
+            item = new HistoryList.HistoryItem(t.phrase(pos),
                 t.id(),
                 operation.url());
                 
-            global::RenraFen.HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
+            HistoryList.AddToVisited(item.Title, item.Dictionary, item.Uri);
         }
         
         /// <summary>
@@ -562,7 +565,7 @@ namespace RenraFen
         /// </summary>
         private void WindowSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            global::Windows.UI.ViewManagement.ApplicationViewOrientation  mode = ApplicationView.GetForCurrentView().Orientation;
+            ApplicationViewOrientation  mode = ApplicationView.GetForCurrentView().Orientation;
             double width = Window.Current.Bounds.Width;
             double height = Window.Current.Bounds.Height;
             
@@ -570,19 +573,19 @@ namespace RenraFen
             {
                 if (App.dictCount == 1)
                 {
-                    this.MainPopupGridRow3.Height = new global::Windows.UI.Xaml.GridLength(0, global::Windows.UI.Xaml.GridUnitType.Star);
+                    this.MainPopupGridRow3.Height = new GridLength(0, GridUnitType.Star);
                     
-                    this.MainPopupGridRow4.Height = new global::Windows.UI.Xaml.GridLength(0, global::Windows.UI.Xaml.GridUnitType.Star);
+                    this.MainPopupGridRow4.Height = new GridLength(0, GridUnitType.Star);
                     
-                    this.MainPopupGridRow6.Height = new global::Windows.UI.Xaml.GridLength(83.85, global::Windows.UI.Xaml.GridUnitType.Star);
+                    this.MainPopupGridRow6.Height = new GridLength(83.85, GridUnitType.Star);
                 }
                 return;
             }
             
             // The search text and the suggestion flag are stored before leaving, so the page shown
             // next can restore them.
-            global::RenraFen.Suggestions.searchWord = SuggestionsPopupSearchBar.Text;
-            global::RenraFen.Suggestions.showSuggestions = true;
+            Suggestions.searchWord = SuggestionsPopupSearchBar.Text;
+            Suggestions.showSuggestions = true;
             
             if ((mode == ApplicationViewOrientation.Landscape) && (width >= App.screenWidth))
             {
@@ -658,7 +661,7 @@ namespace RenraFen
                 
                 // The word lookup touches page controls, so it is run through the dispatcher on
                 // the UI thread.
-                await this.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, delegate()
+                await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate()
                 {
                     ArticleControl_WordClickSync(text, lang);
                 });
