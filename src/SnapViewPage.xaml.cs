@@ -160,11 +160,11 @@ namespace RenraFen
                 
                 this.FirstDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+                this.FirstDict.Foreground = new SolidColorBrush(Colors.White);
                 
                 this.SecondDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                this.SecondDict.Foreground = new SolidColorBrush(Colors.Black);
             }
             else
             {
@@ -172,11 +172,11 @@ namespace RenraFen
                 
                 this.FirstDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                this.FirstDict.Foreground = new SolidColorBrush(Colors.Black);
                 
                 this.SecondDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+                this.SecondDict.Foreground = new SolidColorBrush(Colors.White);
             }
             
             this.SuggestionItems.ItemsSource = WordFilters.suggestions;
@@ -208,7 +208,7 @@ namespace RenraFen
         {
             this.FirstDictBorder.Background = (Brush)this.Resources["Pointed"];
             
-            this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+            this.FirstDict.Foreground = new SolidColorBrush(Colors.White);
         }
         
         private void FirstDictBorder_PointerExited(object sender, PointerRoutedEventArgs e)
@@ -217,13 +217,13 @@ namespace RenraFen
             {
                 this.FirstDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+                this.FirstDict.Foreground = new SolidColorBrush(Colors.White);
             }
             else
             {
                 this.FirstDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                this.FirstDict.Foreground = new SolidColorBrush(Colors.Black);
             }
         }
         
@@ -246,11 +246,11 @@ namespace RenraFen
             {
                 this.FirstDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+                this.FirstDict.Foreground = new SolidColorBrush(Colors.White);
                 
                 this.SecondDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                this.SecondDict.Foreground = new SolidColorBrush(Colors.Black);
                 
                 // With search text, the same phrase is looked up in the new dictionary. With no
                 // text, that dictionary's table of contents is loaded.
@@ -294,7 +294,7 @@ namespace RenraFen
         {
             this.SecondDictBorder.Background = (Brush)this.Resources["Pointed"];
             
-            this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+            this.SecondDict.Foreground = new SolidColorBrush(Colors.White);
         }
         
         private void SecondDictBorder_PointerExited(object sender, PointerRoutedEventArgs e)
@@ -303,7 +303,7 @@ namespace RenraFen
             {
                 this.SecondDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                this.SecondDict.Foreground = new SolidColorBrush(Colors.Black);
             }
             else
             {
@@ -321,11 +321,11 @@ namespace RenraFen
             {
                 this.SecondDictBorder.Background = (Brush)this.Resources["Active"];
                 
-                this.SecondDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+                this.SecondDict.Foreground = new SolidColorBrush(Colors.White);
                 
                 this.FirstDictBorder.Background = (Brush)this.Resources["Inactive"];
                 
-                this.FirstDict.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                this.FirstDict.Foreground = new SolidColorBrush(Colors.Black);
                 
                 if (SuggestionsPopupSearchBar.Text.Length > 0)
                 {
