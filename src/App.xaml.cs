@@ -55,13 +55,13 @@ namespace RenraFen
         /// <param name="e">Details about the launch request and process.</param>
         protected async override void OnLaunched(LaunchActivatedEventArgs e)
         {
-            var rect = Windows.UI.Xaml.Window.Current.Bounds;
+            var rect = Window.Current.Bounds;
             App.screenWidth = rect.Width;
             App.screenHeight = rect.Height;
 
             // Width and height are swapped so screenWidth always holds the longer side, e.g. a
             // 768x1366 portrait launch is stored as width 1366, height 768.
-            if (RenraFen.App.screenHeight > RenraFen.App.screenWidth) {
+            if (screenHeight > screenWidth) {
                 double hilf = screenHeight;
                 screenHeight = screenWidth;
                 screenWidth = hilf;

@@ -199,7 +199,7 @@ namespace RenraFen
         /// leafs, so folder 0 and item 0 both get index 0, and the flag tells which list it refers
         /// to.
         /// </summary>
-        public void Refresh_Listview(ref FavoriteItems item, ref ObservableCollection<RenraFen.ListItem> list)
+        public void Refresh_Listview(ref FavoriteItems item, ref ObservableCollection<ListItem> list)
         {
             list.Clear();
             for(int i = 0; i < item.branches.Count; i++)
@@ -213,7 +213,7 @@ namespace RenraFen
                 list.Add(newItem);
             }
         }
-        public void Refresh_Listview(ref FavoriteItems item, ref ObservableCollection<RenraFen.FavoriteListItem> list)
+        public void Refresh_Listview(ref FavoriteItems item, ref ObservableCollection<FavoriteListItem> list)
         {
             list.Clear();
             FavoriteListItem newItem;
